@@ -1,0 +1,14 @@
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Services.Search;
+using System.Data.SqlClient;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Services.Exceptions;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Data;
+
+namespace VelsaLia.Modules.CloudOnTimeForDNN.Components
+{
+    public class FeatureController
+    {
+    }
+}
