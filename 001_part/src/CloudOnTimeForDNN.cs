@@ -11,7 +11,6 @@ using DotNetNuke.Framework.Providers;
 using DotNetNuke.Services.Exceptions;
 using Microsoft.ApplicationBlocks.Data;
 
-using DotNetNuke.UI.Skins.Controls;
 
 namespace VelsaLia.Modules.CloudOnTimeForDNN
 {

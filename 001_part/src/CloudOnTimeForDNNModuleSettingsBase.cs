@@ -8,16 +8,11 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Services.Localization;
 using System.Web.UI.WebControls.WebParts;
-using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Entities.Urls;
 using Microsoft.ApplicationBlocks.Data;
 using DotNetNuke.Framework.Providers;
-using DotNetNuke.UI.WebControls;
 using System.Data.SqlClient;
-using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Common;
-using DotNetNuke.Security.Roles;
 
 
 namespace VelsaLia.Modules.CloudOnTimeForDNN

@@ -10,7 +10,6 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Security;
 using DotNetNuke.Services.Exceptions;
-using DotNetNuke.UI.Utilities;
 
 namespace VelsaLia.Modules.CloudOnTimeForDNN
 { 

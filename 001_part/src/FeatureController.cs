@@ -1,5 +1,4 @@
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Services.Search;
 using System.Data.SqlClient;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Exceptions;

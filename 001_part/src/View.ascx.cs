@@ -45,7 +45,7 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN
                     if(app != null && !string.IsNullOrEmpty(app.RedirectUri))
 					{
 						this.contentFrame.Visible = true;
-						this.contentFrame.Src = BuildUri(app);
+						this.contentFrame.Attributes["src"] = BuildUri(app);
 						this.contentFrame.Style[System.Web.UI.HtmlTextWriterStyle.Height] = this.PageHeight;
 					}
 					else

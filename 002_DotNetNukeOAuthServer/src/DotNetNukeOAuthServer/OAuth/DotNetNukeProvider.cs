@@ -10,7 +10,6 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
 using DotNetNuke.Security;
-using DotNetNuke.Security.Roles;
 using DotNetNuke.Services.Tokens;
 using Newtonsoft.Json.Linq;
 using System.Web.UI.HtmlControls;

@@ -1,0 +1,9 @@
+using Xunit;
+namespace Security.Tests
+{
+    public class SiteTests
+    {
+        [Fact]
+        public void Placeholder() { }
+    }
+}
