@@ -76,7 +76,7 @@ namespace DotNetNukeOAuthServer.OAuth
                 }
             }
             catch (ThreadAbortException)
-            { }
+            { throw; }
             catch (Exception ex)
             {
                 WriteResponse(ex.Message + Environment.NewLine + ex.StackTrace);
