@@ -51,12 +51,26 @@ namespace Security.Tests
         public void Token_ExchangesCodeForGrant()
         {
             SignIn();
-            var token = Token(Code());
+            var code = Code();
+            var token = Token(code);
             Assert.Matches(@"^\w{32}$", (string)token["access_token"]);
             Assert.Equal("Bearer", (string)token["token_type"]);
             Assert.Matches(@"^\w{32}$", (string)token["refresh_token"]);
-            Assert.True((DateTime)token["expires_in"] > DateTime.Now);
+            Assert.Equal(86400, (int)token["expires_in"]);
             Assert.Equal("profile", (string)token["scope"]);
+            Assert.Equal("Authorization code specified does not match any on record.", (string)Token(code, status: HttpStatusCode.BadRequest)["error"]);
+        }
+
+        [Fact]
+        public void Token_RefreshOrNewCodeReplacesGrant()
+        {
+            SignIn();
+            var first = Token(Code());
+            var refreshed = Token((string)first["refresh_token"], grantType: "refresh_token");
+            Assert.Equal("profile", (string)refreshed["scope"]);
+            Assert.Equal("403 Grant not found.", ApiError((string)first["access_token"]));
+            Assert.Equal("Alex", (string)JObject.Parse(Text(Get("Default.aspx?tabid=1&method=me", (string)Token(Code())["access_token"])))["Tokens"]["User:FirstName"]);
+            Assert.Equal("403 Grant not found.", ApiError((string)refreshed["access_token"]));
         }
 
         [Fact]
@@ -64,11 +78,11 @@ namespace Security.Tests
         {
             SignIn();
             var code = Code();
-            Assert.Equal("Redirect URI \"http://localhost:5001\" is not found for Client app1", (string)Token(code, redirectUri: "http://localhost:5001")["error"]);
-            Assert.Equal("Client Secret for Client \"app1\" is not matched.", (string)Token(code, "secret2")["error"]);
-            Assert.Equal("Authorization code specified does not match any on record.", (string)Token("unknown")["error"]);
+            Assert.Equal("Redirect URI \"http://localhost:5001\" is not found for Client app1", (string)Token(code, redirectUri: "http://localhost:5001", status: HttpStatusCode.BadRequest)["error"]);
+            Assert.Equal("Client Secret for Client \"app1\" is not matched.", (string)Token(code, "secret2", status: HttpStatusCode.BadRequest)["error"]);
+            Assert.Equal("Authorization code specified does not match any on record.", (string)Token("unknown", status: HttpStatusCode.BadRequest)["error"]);
             Sql("UPDATE OAuthGrantRequests SET Expires = LOCALTIMESTAMP - interval '1 minute' WHERE AuthorizationCode = '" + code + "'");
-            Assert.StartsWith("Authorization code has expired on ", (string)Token(code)["error"]);
+            Assert.StartsWith("Authorization code has expired on ", (string)Token(code, status: HttpStatusCode.BadRequest)["error"]);
         }
 
         [Fact]
@@ -89,10 +103,10 @@ namespace Security.Tests
             SignIn();
             var accessToken = (string)Token(Code())["access_token"];
             Assert.Equal("API not supported.", (string)JObject.Parse(Text(Get("Default.aspx?tabid=1&method=other", accessToken)))["error"]);
-            Assert.StartsWith("Authorization header not found.", Text(Get("Default.aspx?tabid=1&method=me")));
-            Assert.StartsWith("Grant not found.", Text(Get("Default.aspx?tabid=1&method=me", "unknown")));
+            Assert.Equal("403 Authorization header not found.", ApiError(null));
+            Assert.Equal("403 Grant not found.", ApiError("unknown"));
             Sql("UPDATE OAuthGrants SET AccessTokenExpires = LOCALTIMESTAMP - interval '1 minute' WHERE AccessToken = '" + accessToken + "'");
-            Assert.StartsWith("Grant has expired.", Text(Get("Default.aspx?tabid=1&method=me", accessToken)));
+            Assert.Equal("403 Grant has expired.", ApiError(accessToken));
         }
 
         [Fact]
@@ -110,7 +124,7 @@ namespace Security.Tests
         {
             var expired = Guid.NewGuid().ToString("N");
             var live = Guid.NewGuid().ToString("N");
-            var rows = string.Format("('app1', '1', '{0}', LOCALTIMESTAMP - interval '1 minute'), ('app1', '1', '{1}', LOCALTIMESTAMP + interval '1 hour')", expired, live);
+            var rows = string.Format("('app1', '0', '{0}', LOCALTIMESTAMP - interval '1 minute'), ('app1', '0', '{1}', LOCALTIMESTAMP + interval '1 hour')", expired, live);
             Sql("INSERT INTO OAuthGrantRequests (ClientID, UserID, AuthorizationCode, Expires) VALUES " + rows);
             Sql("INSERT INTO OAuthGrants (ClientID, UserID, AccessToken, AccessTokenExpires) VALUES " + rows);
             Get("Default.aspx?tabid=1");
@@ -197,10 +211,19 @@ namespace Security.Tests
             return Regex.Match(location, @"code=(\w+)").Groups[1].Value;
         }
 
-        JObject Token(string code, string secret = "secret1", string redirectUri = RedirectUri)
+        // Server to server, without the browser's cookies.
+        JObject Token(string code, string secret = "secret1", string redirectUri = RedirectUri, HttpStatusCode status = HttpStatusCode.OK, string grantType = "authorization_code")
         {
-            return JObject.Parse(Text(Post("Default.aspx?tabid=1", "grant_type", "authorization_code", "client_id", "app1",
-                "client_secret", secret, "redirect_uri", redirectUri, "code", code)));
+            var response = new HttpClient { BaseAddress = client.BaseAddress }.PostAsync("Default.aspx?tabid=1", new FormUrlEncodedContent(Pairs(new[] { "grant_type", grantType, "client_id", "app1",
+                "client_secret", secret, "redirect_uri", redirectUri, grantType == "refresh_token" ? "refresh_token" : "code", code }))).Result;
+            Assert.Equal(status, response.StatusCode);
+            return JObject.Parse(Text(response));
+        }
+
+        string ApiError(string accessToken)
+        {
+            var response = Get("Default.aspx?tabid=1&method=me", accessToken);
+            return (int)response.StatusCode + " " + Text(response);
         }
 
         string Warning(string path)

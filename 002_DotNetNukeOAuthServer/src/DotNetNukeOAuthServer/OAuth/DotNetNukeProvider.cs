@@ -85,6 +85,7 @@ namespace DotNetNukeOAuthServer.OAuth
         public override void ReportError(string error, int code = 400)
         {
             HttpContext.Current.Response.Clear();
+            HttpContext.Current.Response.StatusCode = code;
             JObject data = new JObject();
             data["error"] = error;
             HttpContext.Current.Response.Write(data);

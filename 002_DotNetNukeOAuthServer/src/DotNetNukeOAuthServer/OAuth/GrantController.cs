@@ -35,6 +35,15 @@ namespace DotNetNukeOAuthServer.OAuth
             }
         }
 
+        public static Grant FindByRefreshToken(string clientID, string refreshToken)
+        {
+            using (IDataContext ctx = DataContext.Instance())
+            {
+                var rep = ctx.GetRepository<Grant>();
+                return rep.Find("WHERE ClientID = @0 AND RefreshToken = @1", clientID, refreshToken).FirstOrDefault();
+            }
+        }
+
         public static void Delete(Grant grant)
         {
             using (IDataContext ctx = DataContext.Instance())

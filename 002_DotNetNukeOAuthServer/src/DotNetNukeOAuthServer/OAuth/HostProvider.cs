@@ -36,7 +36,7 @@ namespace DotNetNukeOAuthServer.OAuth
 
         public virtual void RedirectToLoginUrl()
         {
-            string loginPage = "~/Account/Login.aspx?returnUrl=" + HttpUtility.UrlEncode(HttpContext.Current.Request.Url.AbsolutePath);
+            string loginPage = "~/Account/Login.aspx?returnUrl=" + HttpUtility.UrlEncode(HttpContext.Current.Request.Url.PathAndQuery);
             string userName = HttpContext.Current.Request.QueryString["username"];
             if (!string.IsNullOrEmpty(userName))
             {

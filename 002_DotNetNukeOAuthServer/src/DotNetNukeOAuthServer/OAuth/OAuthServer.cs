@@ -38,7 +38,7 @@ namespace DotNetNukeOAuthServer.OAuth
                         {
                             HandleAuthorizationCodeRequest(app);
                         }
-                        else if (Context.Request["grant_type"] == "authorization_code")
+                        else if (Context.Request["grant_type"] == "authorization_code" || Context.Request["grant_type"] == "refresh_token")
                         {
                             HandleAccessTokenRequest(app);
                         }
@@ -79,7 +79,7 @@ namespace DotNetNukeOAuthServer.OAuth
             { throw; }
             catch (Exception ex)
             {
-                WriteResponse(ex.Message + Environment.NewLine + ex.StackTrace);
+                WriteResponse(ex.Message, ex is HttpException ? ((HttpException)ex).GetHttpCode() : 500);
             }
         }
 
@@ -165,11 +165,16 @@ namespace DotNetNukeOAuthServer.OAuth
             }
 
             string code = Context.Request["code"];
+            GrantRequest request;
             if (string.IsNullOrEmpty(code))
             {
-                code = Context.Request["refresh_token"];
+                Grant refreshed = GrantController.FindByRefreshToken(app.ClientID, Context.Request["refresh_token"]);
+                request = refreshed == null ? null : Provider.GrantRequests.Create(refreshed.ClientID, refreshed.UserID, refreshed.ScopesCSV, refreshed.TokensCSV);
             }
-            GrantRequest request = Provider.GrantRequests.Select(app.ClientID, code);
+            else
+            {
+                request = Provider.GrantRequests.Select(app.ClientID, code);
+            }
             if (request == null)
             {
                 Provider.ReportError("Authorization code specified does not match any on record.", 400);
@@ -182,7 +187,7 @@ namespace DotNetNukeOAuthServer.OAuth
                 return;
             }
 
-            Grant grant = GrantController.Find(app.ClientID, Provider.GetUserID());
+            Grant grant = GrantController.Find(app.ClientID, request.UserID);
             if (grant != null)
             {
                 //remove old grant
@@ -191,13 +196,14 @@ namespace DotNetNukeOAuthServer.OAuth
 
             grant = GrantController.GrantFromRequest(request);
             GrantController.Insert(grant);
+            Provider.GrantRequests.Delete(request);
 
             //response
             JObject data = new JObject();
             data["access_token"] = grant.AccessToken;
             data["token_type"] = "Bearer";
             data["refresh_token"] = grant.RefreshToken;
-            data["expires_in"] = grant.AccessTokenExpires;
+            data["expires_in"] = GrantController.AccessTokenExpiresInHours * 3600;
             data["scope"] = string.Join(" ", grant.Scopes);
             WriteResponse(data);
         }
@@ -226,9 +232,10 @@ namespace DotNetNukeOAuthServer.OAuth
             WriteResponse(data);
         }
 
-        void WriteResponse(string content, string type)
+        void WriteResponse(string content, string type, int statusCode = 200)
         {
             Context.Response.Clear();
+            Context.Response.StatusCode = statusCode;
             Context.Response.ContentType = type;
             Context.Response.Write(content);
             Context.Response.End();
@@ -239,9 +246,9 @@ namespace DotNetNukeOAuthServer.OAuth
             WriteResponse(json.ToString(), "application/json");
         }
 
-        void WriteResponse(string text)
+        void WriteResponse(string text, int statusCode)
         {
-            WriteResponse(text, "text/plain");
+            WriteResponse(text, "text/plain", statusCode);
         }
 
         string GetParameter(string name)
