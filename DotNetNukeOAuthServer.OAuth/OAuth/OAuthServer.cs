@@ -79,7 +79,7 @@ namespace DotNetNukeOAuthServer.OAuth
             { throw; }
             catch (Exception ex)
             {
-                WriteResponse(ex.Message, ex is HttpException ? ((HttpException)ex).GetHttpCode() : 500);
+                WriteResponse(ex.Message, (ex as HttpException)?.GetHttpCode() ?? 500);
             }
         }
 
@@ -104,8 +104,6 @@ namespace DotNetNukeOAuthServer.OAuth
 
             List<string> grantedScopes = new List<string>();
             List<string> grantedTokens = new List<string>();
-
-            GrantRequest request;
 
             if (!string.IsNullOrEmpty(scopes))
             {
@@ -135,7 +133,7 @@ namespace DotNetNukeOAuthServer.OAuth
                 }
             }
 
-            request = Provider.GrantRequests.Create(
+            GrantRequest request = Provider.GrantRequests.Create(
                 app.ClientID,
                 Provider.GetUserID(),
                 string.Join(",", grantedScopes),
@@ -259,16 +257,16 @@ namespace DotNetNukeOAuthServer.OAuth
                 return result;
             }
 
-            bool hasCat = false;
+            bool nameFound = false;
             foreach (string seg in Context.Request.Url.Segments)
             {
-                if (hasCat)
+                if (nameFound)
                 {
                     return seg;
                 }
                 if (seg == name)
                 {
-                    hasCat = true;
+                    nameFound = true;
                 }
             }
             return CheckCache(name);
