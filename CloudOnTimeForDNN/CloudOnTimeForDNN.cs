@@ -85,7 +85,7 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN.POCO
             {
                 while (reader.Read())
                 {
-                    var id = ((int)reader["TabModuleId"]);
+                    var id = (int)reader["TabModuleId"];
                     if(current == null || current.TabModuleId != id)
                     {
                         current = new ConnectorInfo(id);

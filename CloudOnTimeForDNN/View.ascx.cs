@@ -28,13 +28,10 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN
 				case "AuthenticationEndpoint":
 					if (this.Settings.Contains("ClientID") && !string.IsNullOrEmpty((string)this.Settings["ClientID"]))
 					{
-						DotNetNukeOAuthServer.OAuth.OAuthServer server;
-
-						server = new DotNetNukeOAuthServer.OAuth.OAuthServer(
+						new DotNetNukeOAuthServer.OAuth.OAuthServer(
 							Context
 							, new DotNetNukeOAuthServer.OAuth.DotNetNukeProvider(this)
-						);
-						server.HandleRequest();
+						).HandleRequest();
                         Data.DataProvider.Instance().ClearExpiredGrants();
 					}
 					else
@@ -52,13 +49,13 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN
 						warning.InnerText = "Please select an app under the settings of this module.";
 					break;
 				case "DataLink":
-                    var app2 = GetApp(apps);
-                    if (app2 != null && !string.IsNullOrEmpty(app2.RedirectUri))
+                    var linkedApp = GetApp(apps);
+                    if (linkedApp != null && !string.IsNullOrEmpty(linkedApp.RedirectUri))
 					{
 						try
 						{
 							this.contentLink.Visible = true;
-							this.contentLink.HRef = BuildUri(app2);
+							this.contentLink.HRef = BuildUri(linkedApp);
 							this.contentLinkText.Text = (string)this.Settings["LinkText"];
 						}
 						catch (NullReferenceException exc)
@@ -122,7 +119,7 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN
                 {
                     int value;
                     if (Int32.TryParse(height, out value))
-                        return height.ToString() + "px";
+                        return height + "px";
                     else
                         return height;
                 }

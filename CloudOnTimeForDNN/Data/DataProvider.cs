@@ -19,7 +19,7 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN.Data
         {
             if (provider == null)
             {
-                Type providerType = System.Type.GetType("VelsaLia.Modules.CloudOnTimeForDNN.Data.SqlDataprovider,CloudOnTimeForDNN", true, true);
+                Type providerType = Type.GetType("VelsaLia.Modules.CloudOnTimeForDNN.Data.SqlDataProvider,CloudOnTimeForDNN", true, true);
                 provider = (DataProvider)Activator.CreateInstance(providerType);
 
                 DataCache.SetCache(providerType.FullName, provider);
@@ -37,7 +37,7 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN.Data
                 connStr = provider.Attributes["connectionString"];
 
             var sqlConnection = new SqlConnection();
-            sqlConnection.ConnectionString = connStr.ToString();
+            sqlConnection.ConnectionString = connStr;
             sqlConnection.Open();
             return sqlConnection;
         }
