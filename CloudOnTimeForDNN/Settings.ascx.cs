@@ -18,7 +18,7 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN
 
 		/// -----------------------------------------------------------------------------
 		/// <summary>
-		/// LoadSettings loads the settings from the Databasae and displays them
+		/// LoadSettings loads the settings from the Database and displays them
 		/// </summary>
 		/// -----------------------------------------------------------------------------
 		public override void LoadSettings()
@@ -75,10 +75,10 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN
 					if (string.IsNullOrEmpty(txtClientID.Text))
 					{
 						string appName = "app";
-						int l = 1;
-						while (apps.Exists(a=>a.Name == (appName + l.ToString())))
-							l = l + 1;
-						txtClientID.Text = "app" + l.ToString();
+						int number = 1;
+						while (apps.Exists(a=>a.Name == (appName + number)))
+							number++;
+						txtClientID.Text = appName + number;
 					}
 				}
 			}
@@ -97,32 +97,32 @@ namespace VelsaLia.Modules.CloudOnTimeForDNN
 		{
 			try
 			{
-				var c = new ModuleController();
+				var moduleController = new ModuleController();
 				var mode = ddlMode.SelectedValue;
-				c.UpdateTabModuleSetting(TabModuleId, "Mode", mode);
+				moduleController.UpdateTabModuleSetting(TabModuleId, "Mode", mode);
 				switch (mode)
 				{
 					case "AuthenticationEndpoint":
-						c.UpdateTabModuleSetting(TabModuleId, "ClientID", txtClientID.Text);
-						c.UpdateTabModuleSetting(TabModuleId, "ClientSecret", txtClientSecret.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "ClientID", txtClientID.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "ClientSecret", txtClientSecret.Text);
 						var redirectUri = txtRedirectUri.Text;
 						if (redirectUri.IndexOf("/appservices") == -1)
 							redirectUri = redirectUri + "/appservices/saas/dnn";
-						c.UpdateTabModuleSetting(TabModuleId, "RedirectUri", redirectUri);
-						c.UpdateTabModuleSetting(TabModuleId, "AllowedScopes", txtAllowedScopes.Text);
-						c.UpdateTabModuleSetting(TabModuleId, "AllowedTokens", txtAllowedTokens.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "RedirectUri", redirectUri);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "AllowedScopes", txtAllowedScopes.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "AllowedTokens", txtAllowedTokens.Text);
 						break;
 					case "DataPresentation":
-						c.UpdateTabModuleSetting(TabModuleId, "ParentModule", this.ddlParentModule.SelectedValue);
-						c.UpdateTabModuleSetting(TabModuleId, "Page", this.txtPage.Text);
-						c.UpdateTabModuleSetting(TabModuleId, "Height", this.txtHeight.Text);
-						c.UpdateTabModuleSetting(TabModuleId, "ShowNavigation", this.chkShowNavigation.Checked.ToString().ToLower());
+						moduleController.UpdateTabModuleSetting(TabModuleId, "ParentModule", this.ddlParentModule.SelectedValue);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "Page", this.txtPage.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "Height", this.txtHeight.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "ShowNavigation", this.chkShowNavigation.Checked.ToString().ToLower());
 						break;
 					case "DataLink":
-						c.UpdateTabModuleSetting(TabModuleId, "ParentModule", this.ddlParentModule.SelectedValue);
-						c.UpdateTabModuleSetting(TabModuleId, "Page", this.txtPage.Text);
-						c.UpdateTabModuleSetting(TabModuleId, "ImageUrl", this.txtLinkIcon.Text);
-						c.UpdateTabModuleSetting(TabModuleId, "LinkText", this.txtLinkText.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "ParentModule", this.ddlParentModule.SelectedValue);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "Page", this.txtPage.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "ImageUrl", this.txtLinkIcon.Text);
+						moduleController.UpdateTabModuleSetting(TabModuleId, "LinkText", this.txtLinkText.Text);
 						break;
 					default:
 						break;
